@@ -18,9 +18,9 @@ namespace CalleRex
 
             // Missing-tile info is only added to a log file that already exists; this method never
             // creates the log.
-            if (File.Exists(strSaveDir + "\\Kestrel拼图日志.txt"))
+            if (File.Exists(strSaveDir + "\\稻歌拼图日志.txt"))
             {
-                StreamWriter sww = new StreamWriter(strSaveDir + "\\Kestrel拼图日志.txt", true, System.Text.Encoding.GetEncoding("gb2312"));
+                StreamWriter sww = new StreamWriter(strSaveDir + "\\稻歌拼图日志.txt", true, System.Text.Encoding.GetEncoding("gb2312"));
                 if (erroInfo != "")
                 {
                     sww.WriteLine("");
@@ -43,11 +43,11 @@ namespace CalleRex
                     while (i < fileArray.Length)
                     {
                         FileInfo NextFile = fileArray[i];
-                        if (File.Exists(strPicTempDir + "\\" + NextFile.ToString()))
+                        if (File.Exists(strPicTempDir + "\\" + NextFile.Name))
                         {
                             try
                             {
-                                File.Delete(strPicTempDir + "\\"+NextFile.ToString());
+                                File.Delete(strPicTempDir + "\\"+NextFile.Name);
                             }
                             catch
                             {
@@ -109,7 +109,7 @@ namespace CalleRex
                     string strDir = picKey.Substring(picKey.Length-1, 1) + "_" + zoom + "_" + i + "_" + j + "."+PicType;
                     if (File.Exists(strDirSource + "\\" + strDir))
                     {
-                        Image imgSource = Image.FromFile(strDirSource + "\\" + strDir);
+                        Image imgSource = Image.FromFile((strDirSource + "\\" + strDir).Replace('\\', '/'));
                         // Shifts each tile left and up by the pixel offset of minX and minY inside
                         // the first tile, so pixel minX lands at canvas x 0.
                         g.DrawImage(imgSource, (i - StartColumn) * 256 - minX%256, (j - StartRow) * 256 - minY % 256);
@@ -132,7 +132,7 @@ namespace CalleRex
                 
             if (File.Exists(strSaveDir + "\\" + ix + "_" + iy + ".png"))
                 File.Delete(strSaveDir + "\\" + ix + "_" + iy + ".png");
-            newImage.Save(strSaveDir + "\\" + ix + "_" + iy + ".png");
+            newImage.Save((strSaveDir + "\\" + ix + "_" + iy + ".png").Replace('\\', '/'));
 
             g.Dispose();
             newImage.Dispose();

@@ -240,18 +240,17 @@ namespace CalleRex
                 {
                     // Cache subfolders are walked first, depth-first; the catch at the end drops
                     // the rest of a folder after any IO error, such as a locked file.
-                    this.CopyPicFileFromIeCache(dirInfo+ subInfo.ToString() + @"\", intZ, intBoxX, intBoxY, intSubBoxX, intSubBoxY, strPicDir, maptype);
+                    this.CopyPicFileFromIeCache(dirInfo+ subInfo.Name + @"\", intZ, intBoxX, intBoxY, intSubBoxX, intSubBoxY, strPicDir, maptype);
                 }
                 FileInfo[] files = dirInfo.GetFiles("*.*");
                 for (int i = 0; i < files.Length; i++)
                 {
                     FileInfo subInfo = files[i];
-                    string fn = subInfo.ToString().ToLower();
-                    // A name under four characters stops the scan of this whole directory, not
-                    // only this file.
+                    string fn = subInfo.Name.ToLower();
+                    // A name under four characters cannot hold a tile type: that file is skipped.
                     if (fn.Length < 4)
                     {
-                        return;
+                        continue;
                     }
                     // Only cache files whose names end in the current tile type and carry x, y,
                     // this exact zoom (the trailing "&" stops z=1 from matching z=12) and the
@@ -267,7 +266,7 @@ namespace CalleRex
                             // callers pass a count of tiles, not an end index.
                             if (((((cuX >= intBoxX) && (cuX < (intBoxX + intSubBoxX))) && ((cuY >= intBoxY) && (cuY < (intBoxY + intSubBoxY)))) && (cuZ == intZ)))
                             {
-                                string ifn = dirInfo.ToString() + subInfo.ToString();
+                                string ifn = dirInfo.ToString() + subInfo.Name;
 
                                 // Tiles are stored as <last char of layer
                                 // key>_<zoom>_<x>_<y>.<type>, the name PinTu later looks up.
@@ -551,9 +550,9 @@ namespace CalleRex
             pb.ShowDialog();
         }
 
-        private void transTifProgress()
+        private void transTifProgress(object saveDir)
         {
-            TransTif tifJKstep3 = new TransTif(this.zoom, this.xleft, this.xright, this.yleft, this.yright, this.PinXwidth, this.PinYwidth, PinXwidthTif, PinYwidthTif, this.strSaveDir, this.picKey, this.strPicTempDir, this.picType, this.saveYorN);
+            TransTif tifJKstep3 = new TransTif(this.zoom, this.xleft, this.xright, this.yleft, this.yright, this.PinXwidth, this.PinYwidth, PinXwidthTif, PinYwidthTif, (string)saveDir, this.picKey, this.strPicTempDir, this.picType, this.saveYorN);
         }
 
         private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -686,9 +685,10 @@ namespace CalleRex
                     sw.Dispose();
 
                     // Stitching and tif output run on their own thread through TransTif, so the UI
-                    // thread goes on to write the usage log and reset.
-                    Thread th3 = new Thread(new ThreadStart(this.transTifProgress));
-                    th3.Start();
+                    // thread goes on to write the usage log and reset. The output folder is handed
+                    // over at the start, as the reset clears strSaveDir.
+                    Thread th3 = new Thread(new ParameterizedThreadStart(this.transTifProgress));
+                    th3.Start(this.strSaveDir);
 
                     //写入日志
                     if (!File.Exists(Environment.CurrentDirectory + @"\log.txt"))
