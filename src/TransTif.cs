@@ -84,12 +84,13 @@ namespace CalleRex
 
         private string PinTu(int minX, int minY, int maxX, int maxY, int ix, int iy, string strDirSource, string strSaveDir,string PicType)//创建大图片
         {
-            // Converts the pixel range to tile columns and rows, 256 pixels per tile. Example:
-            // minX 300 and maxX 900 give columns 1 to 3.
+            // Converts the pixel range to tile columns and rows, 256 pixels per tile; maxX and
+            // maxY are the first pixels past the canvas. Example: minX 300 and maxX 900 give
+            // columns 1 to 3, and maxX 768 gives columns 1 to 2.
             int StartColumn = (int)Math.Floor(minX / 256.0);
             int StartRow = (int)Math.Floor(minY / 256.0);
-            int EndColumn = (int)Math.Floor(maxX / 256.0);
-            int EndRow = (int)Math.Floor(maxY / 256.0);
+            int EndColumn = (int)Math.Floor((maxX - 1) / 256.0);
+            int EndRow = (int)Math.Floor((maxY - 1) / 256.0);
             int columnCount = EndColumn - StartColumn + 1; //列数
             int rowCount = EndRow - StartRow + 1;//行数
 

@@ -74,9 +74,10 @@ namespace CalleRex
 
         private void readXML()
         {
+            XmlTextReader xr = null;
             try
             {
-                XmlTextReader xr = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "syscontrol.xml");
+                xr = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "syscontrol.xml");
                 while (xr.Read())
                 {
                     if (xr.LocalName.Equals("YesorNo"))
@@ -136,7 +137,11 @@ namespace CalleRex
             }
             catch
             {
-
+                // The reader is closed first, so the defaults can be written to the same file.
+                if (xr != null)
+                {
+                    xr.Close();
+                }
                 setFrm.initwriteXML();
                 this.readXML();
             }
@@ -528,11 +533,10 @@ namespace CalleRex
                             argin1[0] = zuoSx + k * PinXwidthTif * xWidth;//top left x
                             argin1[1] = xWidth;                           //w-e pixel resolution
                             argin1[2] = 0.0;                              //rotation, 0 if image is "north up"
-                            // Top edge of tif row r: bottom edge plus (yright - r*PinYwidthTif)
-                            // pixels. For r = 0 this is zuoSy + yright*xWidth, reaching back to
-                            // yleft only when yleft is 0, so changes here must keep the sum
-                            // consistent with line 663.
-                            argin1[3] = zuoSy + (yright - r * PinYwidthTif) * xWidth;//top left y
+                            // Top edge of tif row r: bottom edge plus (yright - yleft -
+                            // r*PinYwidthTif) pixels, so row 0 starts at the selection's top,
+                            // yleft.
+                            argin1[3] = zuoSy + (yright - yleft - r * PinYwidthTif) * xWidth;//top left y
                             argin1[4] = ((double)0);                      //rotation, 0 if image is "north up"
                             // Negative so row numbers grow southward, as GDAL expects for north-up
                             // images.
@@ -550,9 +554,10 @@ namespace CalleRex
             pb.ShowDialog();
         }
 
-        private void transTifProgress(object saveDir)
+        private void transTifProgress(object job)
         {
-            TransTif tifJKstep3 = new TransTif(this.zoom, this.xleft, this.xright, this.yleft, this.yright, this.PinXwidth, this.PinYwidth, PinXwidthTif, PinYwidthTif, (string)saveDir, this.picKey, this.strPicTempDir, this.picType, this.saveYorN);
+            object[] a = (object[])job;
+            TransTif tifJKstep3 = new TransTif((int)a[0], (int)a[1], (int)a[2], (int)a[3], (int)a[4], (int)a[5], (int)a[6], (int)a[7], (int)a[8], (string)a[9], (string)a[10], (string)a[11], (string)a[12], (bool)a[13]);
         }
 
         private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -612,6 +617,7 @@ namespace CalleRex
                     this.timer1.Stop();
                     this.status = "step3";
 
+                        Directory.CreateDirectory(Environment.CurrentDirectory + @"\daoglemap");
                         if (!File.Exists(Environment.CurrentDirectory + @"\daoglemap\iecachedaogle.txt"))
                            File.Create(Environment.CurrentDirectory + @"\daoglemap\iecachedaogle.txt").Close();
 
@@ -685,10 +691,10 @@ namespace CalleRex
                     sw.Dispose();
 
                     // Stitching and tif output run on their own thread through TransTif, so the UI
-                    // thread goes on to write the usage log and reset. The output folder is handed
-                    // over at the start, as the reset clears strSaveDir.
+                    // thread goes on to write the usage log and reset. The job's values are handed
+                    // over at the start, as the reset rereads the settings and clears strSaveDir.
                     Thread th3 = new Thread(new ParameterizedThreadStart(this.transTifProgress));
-                    th3.Start(this.strSaveDir);
+                    th3.Start(new object[] { this.zoom, this.xleft, this.xright, this.yleft, this.yright, this.PinXwidth, this.PinYwidth, PinXwidthTif, PinYwidthTif, this.strSaveDir, this.picKey, this.strPicTempDir, this.picType, this.saveYorN });
 
                     //写入日志
                     if (!File.Exists(Environment.CurrentDirectory + @"\log.txt"))

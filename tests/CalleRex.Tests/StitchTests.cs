@@ -69,14 +69,16 @@ namespace CalleRex.Tests
             }
             CacheTile(cache, "s", 3, 2, 13);
             CacheTile(cache, "m", 3, 2, 3);
+            // First run: the temp folder daoglemap is not there yet.
             string temp = this.Work + @"\daoglemap";
-            Directory.CreateDirectory(temp);
             string output = Directory.CreateDirectory(Path.Combine(this.Work, "out")).FullName;
             WriteSettings("no", temp, 1, 300, 10000, Path.Combine(this.Work, "cache"));
             mainFrm frm = this.StartProgram();
 
             AnswerFolderDialog(output);
             Navigate(frm, Step2);
+            // Settings saved while the job runs apply to the next job, not to this one.
+            WriteSettings("no", this.Work + @"\other", 1, 10000, 10000, Path.Combine(this.Work, "cache"));
             Navigate(frm, "about:step3.html");
 
             string marker = Path.Combine(this.Work, "daoglemap", "iecachedaogle.txt");
