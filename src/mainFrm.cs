@@ -469,7 +469,7 @@ namespace CalleRex
                             if (ii == PinNumX1)
                             {
                                 // The width of the first png slice fixes where every later png in
-                                // this tif column lands (tmpw11 at line 644).
+                                // this tif column lands (tmpw11 below).
                                 thePinTifXcompare = w1;
                             }
                             if (jj == PinNumY1)
@@ -521,8 +521,8 @@ namespace CalleRex
                             // -20037507.07. Example at zoom 1 (512 px wide): xleft 256 gives 0 m.
                             double zuoSx = (double)xleft * 2.0037507067161843E+07 * 2.0 / (Math.Pow(2.0, (double)this.zoom) * 256.0) - 2.0037507067161843E+07;
                             // Uses yright, the bottom pixel row, so zuoSy is the bottom edge in
-                            // metres; line 668 adds the pixel height back to reach the top edge of
-                            // each tile.
+                            // metres; argin1[3] adds the pixel height back to reach the top edge
+                            // of each tile.
                             double zuoSy = 2.0037507067161843E+07 - ((double)this.yright * 2.0037507067161843E+07 * 2.0) / (Math.Pow(2.0, (double)this.zoom) * 256.0);
                             // Metres per pixel is the full 40075014.13 m world width over
                             // 2^zoom*256 pixels; the same value serves as the y size because Web
