@@ -166,9 +166,8 @@ namespace CalleRex
 
         private string getLastNum(string strA)
         {
-            string tmpx = strA;
             // Returns the text after the first "="; a part with no "=" throws IndexOutOfRange.
-            string[] tmps = tmpx.Split('=');
+            string[] tmps = strA.Split('=');
             return tmps[1];
         }
 
@@ -184,10 +183,10 @@ namespace CalleRex
                 Directory.CreateDirectory(iePicDir);
             }
             // Tile indices covering the whole selection, used as the box for the cache copy.
-            int x1 = (int)Math.Floor((double)this.xleft / 256.0);
-            int y1 = (int)Math.Floor((double)this.yleft / 256.0);
-            int x2 = (int)Math.Floor((double)this.xright / 256.0);
-            int y2 = (int)Math.Floor((double)this.yright / 256.0);
+            int x1 = (int)Math.Floor(this.xleft / 256.0);
+            int y1 = (int)Math.Floor(this.yleft / 256.0);
+            int x2 = (int)Math.Floor(this.xright / 256.0);
+            int y2 = (int)Math.Floor(this.yright / 256.0);
             this.CopyPicFileFromIeCache(this.ieCacheDir, this.zoom, x1, y1, x2 - x1 + 1, y2 - y1 + 1, iePicDir, this.maptype);
 
             return true;
@@ -197,14 +196,9 @@ namespace CalleRex
         {
             // An existing target is never overwritten, so the first copy of a tile found wins and
             // repeated scans copy nothing new.
-            bool flag = File.Exists(path2);
-            if (!flag)
+            if (!File.Exists(path2) && File.Exists(path))
             {
-                flag = !File.Exists(path);
-                if (!flag)
-                {
-                    File.Copy(path, path2);
-                }
+                File.Copy(path, path2);
             }
         }
 
@@ -304,10 +298,10 @@ namespace CalleRex
         {
             // Pixel coordinates are turned into 256-pixel tile indices; both end tiles are
             // included.
-            int tilex = (int)Math.Floor((double)minX / 256.0);
-            int tiley = (int)Math.Floor((double)minY / 256.0);
-            int tilex2 = (int)Math.Floor((double)maxX / 256.0);
-            int tiley2 = (int)Math.Floor((double)maxY / 256.0);
+            int tilex = (int)Math.Floor(minX / 256.0);
+            int tiley = (int)Math.Floor(minY / 256.0);
+            int tilex2 = (int)Math.Floor(maxX / 256.0);
+            int tiley2 = (int)Math.Floor(maxY / 256.0);
             int w = 1 + (tilex2 - tilex);
             int h = 1 + (tiley2 - tiley);
 
@@ -324,7 +318,7 @@ namespace CalleRex
                         // Tiles are placed relative to the tile that holds minX, minY, and shifted
                         // back by the pixel offset inside that tile, so the bitmap starts exactly
                         // at minX, minY. Example: minX 300 starts tile 1 at x -44.
-                        gmap.DrawImage(image, (ixx - tilex) * 0x100 - (minX % 0x100), (iyy - tiley) * 0x100 - (minY % 0x100));
+                        gmap.DrawImage(image, (ixx - tilex) * 256 - (minX % 256), (iyy - tiley) * 256 - (minY % 256));
                         image.Dispose();
                     }
                     else
@@ -391,18 +385,14 @@ namespace CalleRex
                         thePinYwidthTif = yright - yleft - (TifPinNumY - 1) * PinYwidthTif;
                     }
                     Dataset hDstDataset = hDriver_tif.Create(strSaveDir + @"\" + k.ToString() + "_" + r.ToString() + ".tif", thePinXwidthTif, thePinYwidthTif, 4, DataType.GDT_Byte, null);
-                    int PinNumX1 = 0;
-                    int PinNumX2 = 0;
-                    PinNumX1 = (int)Math.Ceiling((double)(k * PinXwidthTif) / PinXwidth);
-                    PinNumX2 = (int)Math.Ceiling((double)((k + 1) * PinXwidthTif) / PinXwidth);
+                    int PinNumX1 = (int)Math.Ceiling((double)(k * PinXwidthTif) / PinXwidth);
+                    int PinNumX2 = (int)Math.Ceiling((double)((k + 1) * PinXwidthTif) / PinXwidth);
                     if (k == TifPinNumX - 1)
                     {
                         PinNumX2 = (int)Math.Ceiling((double)(xright - xleft) / PinXwidth);
                     }
-                    int PinNumY1 = 0;
-                    int PinNumY2 = 0;
-                    PinNumY1 = (int)Math.Ceiling((double)(r * PinYwidthTif) / PinYwidth);
-                    PinNumY2 = (int)Math.Ceiling((double)((r + 1) * PinYwidthTif) / PinYwidth);
+                    int PinNumY1 = (int)Math.Ceiling((double)(r * PinYwidthTif) / PinYwidth);
+                    int PinNumY2 = (int)Math.Ceiling((double)((r + 1) * PinYwidthTif) / PinYwidth);
                     if (r == TifPinNumY - 1)
                     {
                         PinNumY2 = (int)Math.Ceiling((double)(yright - yleft) / PinYwidth);
@@ -488,7 +478,7 @@ namespace CalleRex
                                     {
                                         for (int jjj = 0; jjj < buffarray.Length; jjj++)
                                         {
-                                            buffarray[jjj] = (int)255;
+                                            buffarray[jjj] = 255;
                                         }
                                     }
                                     else
@@ -519,15 +509,15 @@ namespace CalleRex
                             // Left edge in EPSG:3785 metres: a global pixel x at this zoom spans
                             // 2^zoom*256 pixels across 2*20037507.07 m, offset so pixel 0 sits at
                             // -20037507.07. Example at zoom 1 (512 px wide): xleft 256 gives 0 m.
-                            double zuoSx = (double)xleft * 2.0037507067161843E+07 * 2.0 / (Math.Pow(2.0, (double)this.zoom) * 256.0) - 2.0037507067161843E+07;
+                            double zuoSx = xleft * 20037507.067161843 * 2.0 / (Math.Pow(2.0, this.zoom) * 256.0) - 20037507.067161843;
                             // Uses yright, the bottom pixel row, so zuoSy is the bottom edge in
                             // metres; argin1[3] adds the pixel height back to reach the top edge
                             // of each tile.
-                            double zuoSy = 2.0037507067161843E+07 - ((double)this.yright * 2.0037507067161843E+07 * 2.0) / (Math.Pow(2.0, (double)this.zoom) * 256.0);
+                            double zuoSy = 20037507.067161843 - (this.yright * 20037507.067161843 * 2.0) / (Math.Pow(2.0, this.zoom) * 256.0);
                             // Metres per pixel is the full 40075014.13 m world width over
                             // 2^zoom*256 pixels; the same value serves as the y size because Web
                             // Mercator pixels are square.
-                            double xWidth = 4.007501413432369E+07 / (Math.Pow(2.0, (double)this.zoom) * 256.0);
+                            double xWidth = 40075014.13432369 / (Math.Pow(2.0, this.zoom) * 256.0);
                             // Each tif column k starts PinXwidthTif pixels further east of the
                             // selection's left edge.
                             argin1[0] = zuoSx + k * PinXwidthTif * xWidth;//top left x
@@ -537,7 +527,7 @@ namespace CalleRex
                             // r*PinYwidthTif) pixels, so row 0 starts at the selection's top,
                             // yleft.
                             argin1[3] = zuoSy + (yright - yleft - r * PinYwidthTif) * xWidth;//top left y
-                            argin1[4] = ((double)0);                      //rotation, 0 if image is "north up"
+                            argin1[4] = 0.0;                              //rotation, 0 if image is "north up"
                             // Negative so row numbers grow southward, as GDAL expects for north-up
                             // images.
                             argin1[5] = xWidth * -1.0;                    //n-s pixel resolution
@@ -557,7 +547,7 @@ namespace CalleRex
         private void transTifProgress(object job)
         {
             object[] a = (object[])job;
-            TransTif tifJKstep3 = new TransTif((int)a[0], (int)a[1], (int)a[2], (int)a[3], (int)a[4], (int)a[5], (int)a[6], (int)a[7], (int)a[8], (string)a[9], (string)a[10], (string)a[11], (string)a[12], (bool)a[13]);
+            new TransTif((int)a[0], (int)a[1], (int)a[2], (int)a[3], (int)a[4], (int)a[5], (int)a[6], (int)a[7], (int)a[8], (string)a[9], (string)a[10], (string)a[11], (string)a[12], (bool)a[13]);
         }
 
         private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -663,14 +653,6 @@ namespace CalleRex
                     // Runs after the switch so the copy uses this job's tile type and key.
                     this.getPictoDir(this.strPicTempDir);
 
-                    int X1 = (int)Math.Floor((double)this.xleft / 256.0);
-                    int Y1 = (int)Math.Floor((double)this.yleft / 256.0);
-                    int X2 = (int)Math.Floor((double)this.xright / 256.0);
-                    int Y2 = (int)Math.Floor((double)this.yright / 256.0);
-                    int picNumX = X2 - X1 + 1;
-                    int picNumY = Y2 - Y1 + 1;
-                    int PinNumX = (int)Math.Ceiling((double)(this.xright - this.xleft) / this.PinXwidth);
-                    int PinNumY = (int)Math.Ceiling((double)(this.yright - this.yleft) / this.PinYwidth);
                     sw.WriteLine("---------软件名：稻歌google map截获器--------");
                     sw.WriteLine("---------版本号：V1.1--------");
                     sw.WriteLine("---------版  权：稻歌软件工作室制作，免费使用，欢迎传播");
@@ -741,7 +723,7 @@ namespace CalleRex
                 // Handshake with the page: "WaitPicSave" means tiles for the current view have
                 // loaded; the state is set to "PicSaving" during the copy and to "MapDrivering"
                 // after, which lets the page move on.
-                if (webBrowser1.Document.GetElementById("infoState").GetAttribute("value").ToString() == "WaitPicSave")
+                if (webBrowser1.Document.GetElementById("infoState").GetAttribute("value") == "WaitPicSave")
                 {
                     this.webBrowser1.Document.GetElementById("infoState").SetAttribute("value", "PicSaving");
                     // labelControl serves as a busy flag: Jiankongstep2 only starts a copy while
@@ -751,17 +733,16 @@ namespace CalleRex
                     // Fields are split on "*": [1] zoom, [2] x left, [3] x right, [4] y left, [5]
                     // y right. Note the x/y order of the right and left values.
                     string[] ziLiArr = ziLi.Split(new char[]{'*'});
-                    string tmpy = ziLiArr[0];
-                    int cuZoom = Convert.ToInt32(Convert.ToInt32(ziLiArr[1]));
+                    int cuZoom = Convert.ToInt32(ziLiArr[1]);
                     int cupointxleft = Convert.ToInt32(ziLiArr[2]);
                     int cupointyleft = Convert.ToInt32(ziLiArr[4]);
                     int cupointxright = Convert.ToInt32(ziLiArr[3]);
                     int cupointyright = Convert.ToInt32(ziLiArr[5]);
 
-                    cupointxleft = (int)Math.Floor((double)cupointxleft / 256.0);
-                    cupointyleft = (int)Math.Floor((double)cupointyleft / 256.0);
-                    cupointxright = (int)Math.Floor((double)cupointxright / 256.0);
-                    cupointyright = (int)Math.Floor((double)cupointyright / 256.0);
+                    cupointxleft = (int)Math.Floor(cupointxleft / 256.0);
+                    cupointyleft = (int)Math.Floor(cupointyleft / 256.0);
+                    cupointxright = (int)Math.Floor(cupointxright / 256.0);
+                    cupointyright = (int)Math.Floor(cupointyright / 256.0);
                     this.CopyPicFileFromIeCache(ieCacheDir, cuZoom, cupointxleft, cupointyleft, cupointxright - cupointxleft + 1, cupointyright - cupointyleft + 1, this.txtGarberoPic.Text, this.maptype);
 
                     this.webBrowser1.Document.GetElementById("infoState").SetAttribute("value", "MapDrivering");
