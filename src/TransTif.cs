@@ -189,11 +189,11 @@ namespace CalleRex
                     int tifPinTuyWidth = PinYwidthTif;
                     if (i == itransNumx - 1)
                     {
-                        tifPinTuxWidth = (int)(xright - xleft) - (itransNumx - 1) * PinXwidthTif;
+                        tifPinTuxWidth = (xright - xleft) - (itransNumx - 1) * PinXwidthTif;
                     }
                     if (j == itransNumy - 1)
                     {
-                        tifPinTuyWidth = (int)(yright - yleft) - (itransNumy - 1) * PinYwidthTif;
+                        tifPinTuyWidth = (yright - yleft) - (itransNumy - 1) * PinYwidthTif;
                     }
 
                     if (File.Exists(strSaveDir + "\\" + i + "_" + j + ".tif"))
@@ -204,11 +204,8 @@ namespace CalleRex
 
                     Dataset dsMerge2 = gtiffDriver.Create(strSaveDir + "\\" + i + "_" + j + ".tif", tifPinTuxWidth, tifPinTuyWidth, 4, DataType.GDT_Byte, null);
 
-                    int startix = 0;
-                    int endix = 0;
-
-                    startix = (int)Math.Floor((i * PinXwidthTif + 0.0) / PinXwidth);
-                    endix = (int)Math.Floor((((i + 1) * PinXwidthTif + 0.0) / PinXwidth));
+                    int startix = (int)Math.Floor((i * PinXwidthTif + 0.0) / PinXwidth);
+                    int endix = (int)Math.Floor((((i + 1) * PinXwidthTif + 0.0) / PinXwidth));
                     // When the TIFF's right edge falls exactly on a PNG boundary, the next PNG
                     // does not overlap, so endix steps back one. The right side uses integer
                     // division, so the test only holds on an exact multiple.
@@ -228,11 +225,8 @@ namespace CalleRex
 
                     }
 
-                    int startiy = 0;
-                    int endiy = 0;
-
-                    startiy = (int)Math.Floor((j * PinYwidthTif + 0.0) / PinYwidth);
-                    endiy = (int)Math.Floor((((j + 1) * PinYwidthTif + 0.0) / PinYwidth));
+                    int startiy = (int)Math.Floor((j * PinYwidthTif + 0.0) / PinYwidth);
+                    int endiy = (int)Math.Floor((((j + 1) * PinYwidthTif + 0.0) / PinYwidth));
                     if ((((j + 1) * PinYwidthTif + 0.0) / PinYwidth) == ((j + 1) * PinYwidthTif) / PinYwidth)
                     {
                         endiy--;
@@ -252,7 +246,7 @@ namespace CalleRex
                         for (int nPng = startiy; nPng < endiy + 1; nPng++)
                         {
 
-                            Dataset dsPng = OSGeo.GDAL.Gdal.Open(strSaveDir + "\\" + mPng + "_" + nPng + ".png", Access.GA_ReadOnly);
+                            Dataset dsPng = Gdal.Open(strSaveDir + "\\" + mPng + "_" + nPng + ".png", Access.GA_ReadOnly);
                             int PinTuxWidth = PinXwidth;
                             int xblock = 0;
                             int yblock = 0;
@@ -332,8 +326,7 @@ namespace CalleRex
                                     // matter whether the PNG has alpha.
                                     if (p == 4)
                                     {
-                                        int ni;
-                                        for (ni = 0; ni < pPng.Length; ++ni)
+                                        for (int ni = 0; ni < pPng.Length; ++ni)
                                         {
                                             pPng[ni] = 255;
                                         }
