@@ -177,7 +177,7 @@ namespace CalleRex
             base.Name = "mainFrm";
             base.StartPosition = FormStartPosition.WindowsDefaultBounds;
             this.Text = "稻歌Google Map截获器 V1.1 中文版";
-            base.Load += new EventHandler(this.Form1_Load);
+            base.Load += new EventHandler(this.mainFrm_Load);
             this.toolStrip1.ResumeLayout(false);
             this.toolStrip1.PerformLayout();
             this.statusStrip1.ResumeLayout(false);

@@ -44,7 +44,7 @@ namespace CalleRex
             this.InitializeComponent();
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void mainFrm_Load(object sender, EventArgs e)
         {
             this.initMap();
             // Turned off because worker threads (progress, stitching) touch controls directly.
@@ -305,8 +305,8 @@ namespace CalleRex
             int w = 1 + (tilex2 - tilex);
             int h = 1 + (tiley2 - tiley);
 
-            Bitmap bitMab = new Bitmap(maxX - minX, maxY - minY);
-            Graphics gmap = Graphics.FromImage(bitMab);
+            Bitmap bitMap = new Bitmap(maxX - minX, maxY - minY);
+            Graphics gmap = Graphics.FromImage(bitMap);
             for (int ixx = tilex; ixx < (tilex + w); ixx++)
             {
                 for (int iyy = tiley; iyy < (tiley + h); iyy++)
@@ -335,9 +335,9 @@ namespace CalleRex
                 File.Delete(strSaveDir + @"\" + ix.ToString() + "_" + iy.ToString() + ".png");
             }
 
-            bitMab.Save(strSaveDir + @"\" + ix.ToString() + "_" + iy.ToString() + ".png");
+            bitMap.Save(strSaveDir + @"\" + ix.ToString() + "_" + iy.ToString() + ".png");
             gmap.Dispose();
-            bitMab.Dispose();
+            bitMap.Dispose();
             return strSaveDir + @"\" + ix.ToString() + "_" + iy.ToString() + ".png";
         }
 
@@ -705,16 +705,16 @@ namespace CalleRex
         {
             if ((this.status == "step2") && (this.labelControl.Text == "stop"))
             {
-                this.ShowProgress();
+                this.copyViewTiles();
             }
         }
 
-        private void ShowProgress()
+        private void copyViewTiles()
         {
             //very important; 如果这个跨线程访问web可能发生错误; webbrowser不允许跨线程访问.
             if ((this.webBrowser1.InvokeRequired) || (this.labelControl.InvokeRequired))
             {
-                WebbrowserDelegate myNewDelegate = new WebbrowserDelegate(ShowProgress);
+                WebbrowserDelegate myNewDelegate = new WebbrowserDelegate(copyViewTiles);
                 this.BeginInvoke(myNewDelegate, new object[] { });
                 return;
             }
